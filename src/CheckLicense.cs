@@ -39,13 +39,13 @@ namespace SeldeRio
             IntPtr pdll = LoadLibrary(dllPath);
             if (!pdll.Equals(IntPtr.Zero))
             {
-                Csharp_CheckUserLicense checkLic = (Csharp_CheckUserLicense)(DllInvoke(pdll, "Csharp_CheckUserLicense", typeof(Csharp_CheckUserLicense)));
+                Csharp_CheckUserLicense checkLic = (Csharp_CheckUserLicense)DllInvoke(pdll, "Csharp_CheckUserLicense", typeof(Csharp_CheckUserLicense));
                 if (checkLic == null)
                 {
                     response.Write("Cannot get checklic proc address.");
                     return;
                 }
-                FreeMem freeP = (FreeMem)(DllInvoke(pdll, "FreeMem", typeof(FreeMem)));
+                FreeMem freeP = (FreeMem)DllInvoke(pdll, "FreeMem", typeof(FreeMem));
                 if (freeP == null)
                 {
                     response.Write("Cannot get freeMem proc address.");
@@ -54,8 +54,7 @@ namespace SeldeRio
 
                 IntPtr pUserName = mallocIntptr(userName);
                 IntPtr pCompanyName = mallocIntptr(companyName);
-                IntPtr ret = IntPtr.Zero;
-                ret = checkLic(pUserName, pCompanyName, productType);
+                IntPtr ret = checkLic(pUserName, pCompanyName, productType);
                 // The inputs are freed only after the call returns, since the native code reads
                 // them during the call.
                 Marshal.FreeHGlobal(pUserName);
