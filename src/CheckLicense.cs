@@ -113,8 +113,7 @@ namespace SeldeRio
         //分配非托管内存空间
         private static IntPtr mallocIntptr(String strData)
         {
-            // The native function receives UTF-16 text, while its result at line 62 is read back
-            // as ANSI.
+            // The native function receives UTF-16 text, while its result is read back as ANSI.
             byte[] bData = Encoding.Unicode.GetBytes(strData);
             // Room for the UTF-16 bytes plus two bytes of zero terminator, since a wide string
             // ends with a two-byte null. For example, "Bob" encodes to 6 bytes and gets 8.
